@@ -1,0 +1,108 @@
+using System.Threading.Tasks;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Shows rotating featured images. Each Refresh call shows the current entry and advances the
+/// index.
+/// </summary>
+public class ForegroundModule : EntriesModule<Foregrounds.Entry>
+{
+    public enum ForegroundType
+    {
+        Launcher,
+        LoK
+    }
+
+    public ForegroundType foregroundsType;
+
+    public Foregrounds.Entry[] entries;
+
+    public Image foregroundImage;
+
+    public Text headerText;
+
+    public Text descriptionText;
+
+    public int foregroundIndex;
+
+    private string GetURL()
+    {
+        string text = "";
+        switch (foregroundsType)
+        {
+            case ForegroundType.Launcher:
+                text = LauncherManager.instance.configData.LauncherForegroundsURL;
+                break;
+            case ForegroundType.LoK:
+                text = LauncherManager.instance.configData.LoKForegroundURL;
+                break;
+        }
+        return text;
+    }
+
+    internal override async Task<Foregrounds.Entry[]> GetData()
+    {
+        // Images are downloaded only when no entries are loaded yet; any later call returns null
+        // and leaves the existing entries in place.
+        if (entries.Length != 0)
+        {
+            return null;
+        }
+        for (int i = 0; i < entries.Length; i++)
+        {
+            if (entries[i].sprite != null)
+            {
+                Object.Destroy(entries[i].sprite.texture);
+            }
+        }
+        entries = await Https.GetForegrounds(GetURL());
+        for (int j = 0; j < entries.Length; j++)
+        {
+            // Images are fetched one after another, so total time grows with the number of
+            // entries.
+            Texture2D imageWebRequest = await Https.GetImageWebRequest(entries[j].spriteURL);
+            // The pixels are read and written back so the texture can then be compressed and given
+            // mipmaps before the sprite is built.
+            Color[] pixels = imageWebRequest.GetPixels(0, 0, imageWebRequest.width, imageWebRequest.height);
+            imageWebRequest.SetPixels(pixels);
+            imageWebRequest.filterMode = FilterMode.Bilinear;
+            imageWebRequest.Compress(highQuality: true);
+            imageWebRequest.Apply(updateMipmaps: true);
+            entries[j].sprite = Sprite.Create(imageWebRequest, new Rect(Vector2.zero, new Vector2(imageWebRequest.width, imageWebRequest.height)), Vector2.one * 0.5f);
+        }
+        foregroundIndex = 0;
+        Refresh();
+        // The index is reset and the first image shown before the animator restarts, so the
+        // rotation begins at entry 0.
+        GetComponent<Animator>().SetTrigger("Reset");
+        return entries;
+    }
+
+    internal override void SpawnEntries(Foregrounds.Entry[] newsEntries)
+    {
+        entries = newsEntries;
+    }
+
+    private void Start()
+    {
+        Refresh();
+    }
+
+    public void Refresh()
+    {
+        // Nothing is shown until at least the first sprite is loaded. The index wraps, so with 3
+        // entries it cycles 0, 1, 2, 0.
+        if (entries != null && entries.Length != 0 && !(entries[0].sprite == null))
+        {
+            foregroundImage.sprite = entries[foregroundIndex].sprite;
+            headerText.text = entries[foregroundIndex].header;
+            descriptionText.text = entries[foregroundIndex].description;
+            foregroundIndex++;
+            if (foregroundIndex >= entries.Length)
+            {
+                foregroundIndex = 0;
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+public class UnityEventRunner : MonoBehaviour
+{
+    public UnityEvent unityEvent;
+
+    public void ExecuteUnityEvent()
+    {
+        unityEvent.Invoke();
+    }
+}
