@@ -47,7 +47,7 @@ public class AccountModule : NetworkedModule
         {
             ToggleActive(false);
         }
-        if(AccountManager.instance.loggedInUsing == AccountManager.LoggedInUsing.NotLoggedIn)
+        if(AccountManager.instance.loggedInUsing == AccountManager.LoginType.None)
         {
             loggedIn.gameObject.SetActive(false);
             notLoggedIn.gameObject.SetActive(true);

@@ -2,7 +2,6 @@ using DG.Tweening;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Threading.Tasks;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -44,7 +43,7 @@ public class EntriesModule<T> : NetworkedModule where T : class
         }
     }
 
-    public virtual void ClearEntries(bool instant, Action onComplete = null)
+    public virtual void ClearEntries(bool instant = false, Action onComplete = null)
     {
         if (entryHolder == null)
             return;

@@ -23,7 +23,7 @@ public class PopupModule : MonoBehaviour
     }
 
     //required parameter requires the user to press confirm
-    public async void Open(bool required, string title, string description, string confirmButtonName, string cancelButtonName, Action<bool> Callback)
+    public async void Open(bool required, string title, string description, string confirmButtonName, string cancelButtonName, Action<bool> Callback = null)
     {
         Debug.Log($"[Popup] Displaying popup: {required}, {title}, {description}, confirm: {confirmButtonName}, cancel: {cancelButtonName}");
 
