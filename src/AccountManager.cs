@@ -23,6 +23,7 @@ public class AccountManager : MonoBehaviour
         Manual
     }
 
+    [NonSerialized]
     public AuthCredentialsModel authCredentials;
     public LoginType loggedInUsing = LoginType.None;
     public LoginType loggingInUsing = LoginType.None;

@@ -175,12 +175,55 @@ public class BuildsManager : MonoBehaviour
                    .ToUpperInvariant();
     }
 
+    /// <summary>
+    /// Moves the game's installed builds from the previous install folder into the current one,
+    /// off the main thread, when the two differ; a move that a restart interrupted is finished on
+    /// the next call.
+    /// </summary>
     public static async void EnsureFilesMoved(string gameName, Action Callback)
     {
-        ensuringMoving = true;
+        string previousDir = GetPreviousGameDirectory(gameName);
+        string currentDir = FileHelper.LoadDataFile("GameDirectory");
+        if (string.IsNullOrEmpty(previousDir))
+            previousDir = GetDefaultDirectory();
+        if (string.IsNullOrEmpty(currentDir))
+            currentDir = GetDefaultDirectory();
+
+        if (NormalizePath(previousDir) != NormalizePath(currentDir))
+        {
+            ensuringMoving = true;
+            ensuringMovingProgress = 0;
+            string source = Path.Combine(previousDir, gameName);
+            string destination = Path.Combine(currentDir, gameName);
+            await Task.Run(() => MoveVersions(source, destination));
+            ensuringMovingProgress = 100;
+        }
 
         ensuringMoving = false;
         Callback.Invoke();
+    }
+
+    static void MoveVersions(string source, string destination)
+    {
+        if (!Directory.Exists(source))
+            return;
+
+        string[] versions = Directory.GetDirectories(source);
+        Directory.CreateDirectory(destination);
+        for (int i = 0; i < versions.Length; i++)
+        {
+            string target = Path.Combine(destination, Path.GetFileName(versions[i]));
+            try
+            {
+                if (!Directory.Exists(target))
+                    Directory.Move(versions[i], target);
+            }
+            catch (IOException e)
+            {
+                Debug.LogError(e);
+            }
+            ensuringMovingProgress = 100f * (i + 1) / versions.Length;
+        }
     }
 
     public async void Uninstall(string gameName, string version)
@@ -314,10 +357,10 @@ public class BuildsManager : MonoBehaviour
             activeDownloads[key] = x;
         }, true);
         Debug.Log("[End");
-        if(Https.cancelCurrentRequest == module.activeBuild || !Directory.Exists(zipDestination) && activeDownloads.ContainsKey(key) && activeDownloads[key] <= 0.05f)
+        if(Https.cancelCurrentRequest == module.activeBuild || !File.Exists(zipDestination) && activeDownloads.ContainsKey(key) && activeDownloads[key] <= 0.05f)
         {
             Debug.Log("[3");
-            if(!Directory.Exists(zipDestination) && Https.cancelCurrentRequest != module.activeBuild)
+            if(!File.Exists(zipDestination) && Https.cancelCurrentRequest != module.activeBuild)
             {
                 PopupModule.instance.Open(true, "Could not download", "The download was not able to be completed, this may be due to it not being available on your platform or it is not available at all.", "Continue", "");
             }
