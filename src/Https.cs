@@ -65,12 +65,13 @@ public class Https
                     else
                     {
                         Debug.Log("[HTTPS] Found Cached @ " + url);
+                        return entries;
                     }
                 }
             }
             
-            // The data saved here is the raw response; after a cache fallback it is the failed
-            // response, not the cached text.
+            // The data saved here is the raw response that parsed; a cache fallback returns above
+            // and keeps the cached text.
             if (useCache == true)
             {
                 Https.SaveToCache(url, data);

@@ -72,7 +72,7 @@ public class LauncherModule : MonoBehaviour
 
     public void SelectGameEntry(int index)
     {
-        SelectGameEntry(index, false);
+        SelectGameEntry(index, true);
     }
 
     /// <summary>

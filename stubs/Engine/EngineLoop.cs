@@ -173,8 +173,14 @@ namespace UnityEngine
                 messages[(type, name)] = method;
             }
             if (method == null) return;
+            // Messages always run with the loop's context, as on Unity's main thread, so the awaits
+            // they start resume on the loop even when sent from outside a frame (Awake at start).
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(Context);
+            if (previous != Context) Context.mainThread = Thread.CurrentThread;
             try { method.Invoke(target, args); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)

@@ -59,6 +59,8 @@ namespace UnityEngine.Networking
             {
                 if (!Uri.TryCreate(url ?? "", UriKind.Absolute, out Uri uri)) error = "Malformed URL";
                 else if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps) error = "Unsupported Protocol";
+                // This machine's network reaches no other host: requests elsewhere fail as offline.
+                else if (!uri.IsLoopback) error = "Cannot resolve destination host";
                 else
                 {
                     using var response = await client.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead, cancel.Token);
