@@ -169,7 +169,7 @@ public class BuildEntry : EntryModule
         UpdateBuildTypeText();
         statusDownloadingObject.SetActive(value: false);
         statusInstalledObject.SetActive(value: false);
-        toggleBtn.isOn = true;
+        toggleBtn.isOn = entry.Version == buildsModule.activeBuild;
         ToggleValueChanged();
     }
 

@@ -117,6 +117,7 @@ public class BuildsManager : MonoBehaviour
 
         if(!File.Exists(gameFile) && !Directory.Exists(gameFile))
         {
+            currentlyPlayingVersion = "";
             PopupModule.instance.Open(true, "Cannot find game files",
     "Could not find game files to play. Please contact us and let us know about this error.", "Continue", "Cancel");
             return;

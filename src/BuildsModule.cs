@@ -47,7 +47,7 @@ public class BuildsModule : EntriesModule<BuildVersions.BuildVersion>
     }
 
     [HideInInspector]
-    private string _activeBuild;
+    private string _activeBuild = "";
     /// <summary>
     /// Assigning this, even the same value, rebuilds the whole interact button state, so Update
     /// reassigns it every 0.1s to keep progress text and listeners current.
