@@ -237,6 +237,8 @@ public class Https
         for(int i=0; i<entries.Length; i++)
         {
             var texture = await GetImageWebRequest(entries[i].IconURL);
+            if (texture == null)
+                continue;
             // Copying the pixels back and calling Apply(true) rebuilds the mipmaps before the
             // sprite is made.
             texture.SetPixels(texture.GetPixels(0, 0, texture.width, texture.height));

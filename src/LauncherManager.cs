@@ -99,6 +99,9 @@ public class LauncherManager : MonoBehaviour
             for (int i = 0; i < ranksData.Length; i++)
             {
                 Texture2D texture = await Https.GetImageWebRequest(ranksData[i].IconURL);
+                // Offline, ranks come from their cache but their icons can't be fetched.
+                if (texture == null)
+                    continue;
                 texture.SetPixels(texture.GetPixels(0, 0, texture.width, texture.height));
                 texture.Apply(true);
                 ranksData[i].sprite = Sprite.Create(texture, new Rect(Vector2.zero, new Vector2(texture.width, texture.height)), Vector2.one * 0.5f);
