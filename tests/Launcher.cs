@@ -36,6 +36,8 @@ public sealed class Launcher : IDisposable
         AudioListener.volume = 1;
         LauncherScene.Build(Server.ConfigUrl);
         Assert.True(Wait(() => LauncherManager.instance.loadedConfig, 20), "the launcher did not load");
+        // The tab selection that the load starts resumes a few frames later.
+        Wait(() => false, 0.3f);
     }
 
     public static bool Wait(Func<bool> condition, float seconds = 10) => EngineLoop.RunUntil(condition, seconds);
