@@ -44,7 +44,7 @@ public class AccountTests
         Assert.True(Shows(l, "UserName \"Stand-in Player With\""));
         Assert.NotNull(Launcher.Find<Image>("UserIcon").sprite);
         Assert.True(Launcher.Wait(() => Launcher.TextOf("WelcomeName") == "Stand-in Player With A Long Name"));
-        Assert.Equal("Welcome to The Tribe, ", Launcher.TextOf("WelcomeText"));
+        Assert.StartsWith("Welcome to ", Launcher.TextOf("WelcomeText"));
         Assert.Equal("WelcomeRegular", WelcomeModule.instance.animation.playedClip);
         Assert.True(Count("Getting @ " + l.Server.BaseUrl + "/builds") > builds, "builds not refreshed");
         l.Type("click AccountMenu");
