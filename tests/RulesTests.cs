@@ -5,8 +5,10 @@ public class RulesTests
 {
     static T Run<T>(Func<Task<T>> start)
     {
+        var previous = SynchronizationContext.Current;
         SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
         var task = start();
+        SynchronizationContext.SetSynchronizationContext(previous);
         Assert.True(Launcher.Wait(() => task.IsCompleted));
         return task.Result;
     }
