@@ -175,6 +175,8 @@ public class BuildsTests
         string old = Path.Combine(l.DataDir, "Games"), moved = Path.Combine(l.DataDir, new string('n', 130));
         l.Type("hover OpenDirectory");
         Assert.Equal("Open Install Directory (" + old + ")", Launcher.TextOf("DirectoryText"));
+        // Enough folders that the move lasts past the frame that starts it.
+        for (int i = 0; i < 100; i++) Directory.CreateDirectory(Path.Combine(old, "LoK", "old-" + i));
         SFB.StandaloneFileBrowser.ReadLine = () => moved;
         TypedInput.Enqueue("click ChangeDirectory");
         EngineLoop.RunFrame();

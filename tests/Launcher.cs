@@ -53,10 +53,11 @@ public sealed class Launcher : IDisposable
 
     public static bool Logged(string text) { lock (EngineLoop.log) return EngineLoop.log.Any(l => l != null && l.Contains(text)); }
 
+    /// <summary>The component of the first active object of that name, or null.</summary>
     public static T Find<T>(string name) where T : Component =>
-        EngineLoop.SceneObjects().First(o => o.name == name && o.activeInHierarchy).GetComponent<T>();
+        EngineLoop.SceneObjects().FirstOrDefault(o => o.name == name && o.activeInHierarchy)?.GetComponent<T>();
 
-    public static string TextOf(string name) => Find<UnityEngine.UI.Text>(name).text;
+    public static string TextOf(string name) => Find<UnityEngine.UI.Text>(name)?.text;
 
     public void Dispose()
     {

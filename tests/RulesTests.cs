@@ -45,7 +45,7 @@ public class RulesTests
         FileHelper.SaveDataFile("cached", "f", true);
         Assert.Equal("data", FileHelper.LoadDataFile("f"));
         Assert.Equal("cached", FileHelper.LoadDataFile("f", true));
-        Directory.Delete(dir, true);
+        try { Directory.Delete(dir, true); } catch (IOException) { }
     }
 
     [Fact]

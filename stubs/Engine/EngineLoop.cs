@@ -18,7 +18,7 @@ namespace UnityEngine
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
-        public static readonly LoopSynchronizationContext Context = new LoopSynchronizationContext();
+        public static LoopSynchronizationContext Context { get; private set; } = new LoopSynchronizationContext();
         /// <summary>Every line the stand-ins printed (logs, opened URLs, analytics events).</summary>
         public static readonly List<string> log = new List<string>();
         public static bool quitRequested;
@@ -108,7 +108,8 @@ namespace UnityEngine
             roots.Clear();
             coroutines.Clear();
             destroyQueue.Clear();
-            Context.Clear();
+            // A new context: continuations of the previous run are left behind with the old one.
+            Context = new LoopSynchronizationContext();
             lock (log) log.Clear();
             quitRequested = false;
             Time.Reset();
@@ -285,8 +286,6 @@ namespace UnityEngine
                 catch (Exception e) { Debug.LogException(e); }
             }
         }
-
-        internal void Clear() { while (queue.TryDequeue(out _)) { } }
     }
 
     public static class Time
