@@ -13,6 +13,9 @@ public class StartTests
         Assert.True(Launcher.Wait(() => launcher.Screen.Contains("Version 1.0.0 released")));
         launcher.Type("click Home");
         Assert.True(Launcher.Wait(() => launcher.Screen.Contains("Launcher 1.0 is out")));
+        // The server goes down once no request of the start-up is still on its way.
+        Func<bool> idle = () => Count("[HTTPS] Performing") == Count("[HTTPS] Performed") + Count("Network Connection Lost");
+        Assert.True(Launcher.Wait(idle) && !Launcher.Wait(() => !idle(), 0.5f));
         launcher.Server.Stop();
         return launcher;
     }
