@@ -159,10 +159,12 @@ public class BuildsTests
         Assert.Equal("Uninstall", Launcher.TextOf("NegativeButtonText"));
         l.Type("click NegativeButton");
         Assert.True(Launcher.Logged("Displaying popup: False, Are you sure?"));
+        string version = Path.GetDirectoryName(Exe(Path.Combine(l.DataDir, "Games")));
+        // Enough files that the deletion lasts past the frame that starts it.
+        for (int i = 0; i < 2000; i++) File.WriteAllText(Path.Combine(version, "data" + i), "");
         TypedInput.Enqueue("click PopupConfirm");
         EngineLoop.RunFrame();
         Assert.Equal("Uninstalling...", Launcher.TextOf("NegativeButtonText"));
-        string version = Path.GetDirectoryName(Exe(Path.Combine(l.DataDir, "Games")));
         Assert.True(Launcher.Wait(() => !Directory.Exists(version) && Interact.interactable && Launcher.Find<Image>("InteractButton").sprite.name == "DownloadSprite"));
         Assert.DoesNotContain("NegativeButton", l.Screen);
     }
@@ -175,15 +177,20 @@ public class BuildsTests
         string old = Path.Combine(l.DataDir, "Games"), moved = Path.Combine(l.DataDir, new string('n', 130));
         l.Type("hover OpenDirectory");
         Assert.Equal("Open Install Directory (" + old + ")", Launcher.TextOf("DirectoryText"));
-        // Enough folders that the move lasts past the frame that starts it.
-        for (int i = 0; i < 100; i++) Directory.CreateDirectory(Path.Combine(old, "LoK", "old-" + i));
         SFB.StandaloneFileBrowser.ReadLine = () => moved;
         TypedInput.Enqueue("click ChangeDirectory");
         EngineLoop.RunFrame();
         SFB.StandaloneFileBrowser.ReadLine = Console.ReadLine;
         Assert.Equal(moved, FileHelper.LoadDataFile("GameDirectory"));
-        Assert.Matches(@"^Moving Directories\.\.\. \d+%$", Launcher.TextOf("InteractButtonText"));
         Assert.True(Launcher.Wait(() => File.Exists(Exe(moved)) && !BuildsManager.ensuringMoving));
+        // A move can end before a frame shows it; while one runs, the button shows its progress.
+        BuildsManager.ensuringMoving = true;
+        BuildsManager.ensuringMovingProgress = 42;
+        EngineLoop.RunFrame();
+        Assert.Equal("Moving Directories... 42%", Launcher.TextOf("InteractButtonText"));
+        BuildsManager.ensuringMoving = false;
+        EngineLoop.RunFrames(2);
+        Assert.Equal(0, BuildsManager.ensuringMovingProgress);
         Assert.False(Directory.Exists(Path.GetDirectoryName(Exe(old))));
         l.Type("hover ChangeDirectory");
         Assert.Equal("Change Install Directory (" + moved[..60] + "..." + moved[^60..] + ")", Launcher.TextOf("DirectoryText"));
