@@ -18,7 +18,6 @@ namespace UnityEngine.Events
         /// <summary>Stand-in helper: binds a listener as the scene does in the inspector.</summary>
         public void AddPersistentListener(UnityAction call) => persistentListeners.Add(call);
 
-        public int GetPersistentEventCount() => persistentListeners.Count;
 
         /// <summary>Removes the listeners added by code; the scene's persistent ones stay, as in Unity.</summary>
         public void RemoveAllListeners() => listeners.Clear();

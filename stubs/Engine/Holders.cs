@@ -10,7 +10,6 @@ namespace UnityEngine
         public List<string> trueBools = new List<string>();
         /// <summary>The last trigger set, "" before any.</summary>
         public string lastTrigger = "";
-        public int triggerCount;
 
         /// <summary>The "Show" bool once set, which shows or hides the animated panel.</summary>
         public bool? shown;
@@ -27,7 +26,6 @@ namespace UnityEngine
         public void SetTrigger(string name)
         {
             lastTrigger = name;
-            triggerCount++;
         }
     }
 

@@ -91,12 +91,10 @@ namespace UnityEngine
 
     public static class Input
     {
-        static bool held, down, up;
+        static bool held, up;
         /// <summary>Bottom-left origin, as Unity's.</summary>
         public static Vector3 mousePosition { get; private set; }
 
-        public static bool GetMouseButton(int button) => button == 0 && held;
-        public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
         public static bool GetKey(KeyCode key) => key == KeyCode.Mouse0 && held;
 
@@ -105,11 +103,11 @@ namespace UnityEngine
         {
             mousePosition = new Vector3(x, Screen.height - y, 0);
             held = press;
-            if (press) down = true; else up = true;
+            if (!press) up = true;
             Event.Queue(new Event { type = press ? EventType.MouseDown : EventType.MouseUp, button = 0, mousePosition = new Vector2(x, y) });
         }
 
-        internal static void EndFrame() { down = up = false; }
+        internal static void EndFrame() { up = false; }
     }
 
     public class Event

@@ -94,18 +94,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
         public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
 
-        public T GetComponentInChildren<T>()
-        {
-            T own = GetComponent<T>();
-            if (own != null) return own;
-            foreach (Transform child in transform)
-            {
-                T found = child.gameObject.GetComponentInChildren<T>();
-                if (found != null) return found;
-            }
-            return default;
-        }
-
         /// <summary>Stand-in helper: marks the object as an asset outside the running scene
         /// (a prefab), which is never updated; Instantiate puts its clones in the scene.</summary>
         public static GameObject MakePrefab(GameObject go)
@@ -128,7 +116,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public T GetComponent<T>() => owner.GetComponent<T>();
         public Component GetComponent(Type type) => owner.GetComponent(type);
-        public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
     }
 
     public class Behaviour : Component
@@ -140,7 +127,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
-        public void StopAllCoroutines() => EngineLoop.coroutines.RemoveAll(c => c.owner == this);
         public void Invoke(string methodName, float time) => EngineLoop.StartCoroutine(this, InvokeLater(methodName, time));
 
         IEnumerator InvokeLater(string methodName, float time)
@@ -200,7 +186,6 @@ namespace UnityEngine
         }
 
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public Transform Find(string childName) => children.FirstOrDefault(c => c.gameObject.name == childName);
 
@@ -223,7 +208,6 @@ namespace UnityEngine
         }
 
         public Vector3 InverseTransformPoint(Vector3 point) => point - position;
-        public Vector3 TransformPoint(Vector3 point) => point + position;
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }

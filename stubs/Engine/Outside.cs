@@ -91,7 +91,6 @@ public static class Window
     static readonly Rect defaultRect = new Rect(100, 100, 1280, 720);
     static Rect rect = defaultRect, restored = defaultRect;
     static bool maximized, minimized;
-    static int minWidth, minHeight;
 
     /// <summary>The rect a maximized window fills: a 1920x1080 screen.</summary>
     public static Rect Maximized { get; private set; } = new Rect(0, 0, 1920, 1080);
@@ -163,14 +162,12 @@ public static class Window
 
     public static void SetMinWidth(int width)
     {
-        minWidth = width;
         if (rect.width < width) rect.width = width;
         EngineLoop.Print("[Window] min width " + width);
     }
 
     public static void SetMinHeight(int height)
     {
-        minHeight = height;
         if (rect.height < height) rect.height = height;
         EngineLoop.Print("[Window] min height " + height);
     }
@@ -180,7 +177,6 @@ public static class Window
     {
         rect = restored = defaultRect;
         maximized = minimized = MoveWindow = ResizeWindow = false;
-        minWidth = minHeight = 0;
     }
 }
 

@@ -214,7 +214,6 @@ namespace UnityEngine
                 if (group != null && group.enabled)
                 {
                     if (!group.blocksRaycasts) return false;
-                    if (group.ignoreParentGroups) break;
                 }
             }
             return true;

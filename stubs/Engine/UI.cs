@@ -12,7 +12,6 @@ namespace UnityEngine
         public float alpha = 1;
         public bool interactable = true;
         public bool blocksRaycasts = true;
-        public bool ignoreParentGroups;
     }
 
     public class Canvas : Behaviour
@@ -92,7 +91,6 @@ namespace UnityEngine.UI
                 if (group != null && group.enabled)
                 {
                     if (!group.interactable) return false;
-                    if (group.ignoreParentGroups) break;
                 }
             }
             return true;
@@ -175,17 +173,6 @@ namespace UnityEngine.UI
 
         public bool AnyTogglesOn() => Members().Any(t => t.isOn);
 
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool oldAllowSwitchOff = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (Toggle t in Members().ToList())
-            {
-                if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
-            }
-            allowSwitchOff = oldAllowSwitchOff;
-        }
-
         public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
         {
             foreach (Toggle t in Members().ToList())
@@ -218,7 +205,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetTextWithoutNotify(string value) { textValue = value ?? ""; }
     }
 
     public class CanvasScaler : UIBehaviour
