@@ -217,7 +217,18 @@ public class BuildsManager : MonoBehaviour
             try
             {
                 if (!Directory.Exists(target))
-                    Directory.Move(versions[i], target);
+                {
+                    try
+                    {
+                        Directory.Move(versions[i], target);
+                    }
+                    catch (IOException)
+                    {
+                        // Another drive or file system: copy, then delete the source.
+                        CopyDirectory(versions[i], target);
+                        Directory.Delete(versions[i], true);
+                    }
+                }
             }
             catch (IOException e)
             {
@@ -225,6 +236,15 @@ public class BuildsManager : MonoBehaviour
             }
             ensuringMovingProgress = 100f * (i + 1) / versions.Length;
         }
+    }
+
+    static void CopyDirectory(string source, string destination)
+    {
+        Directory.CreateDirectory(destination);
+        foreach (string file in Directory.GetFiles(source))
+            File.Copy(file, Path.Combine(destination, Path.GetFileName(file)));
+        foreach (string directory in Directory.GetDirectories(source))
+            CopyDirectory(directory, Path.Combine(destination, Path.GetFileName(directory)));
     }
 
     public async void Uninstall(string gameName, string version)

@@ -202,4 +202,28 @@ public class BuildsTests
         l.Type("click BuildToggle#4");
         Assert.DoesNotContain("ViewPost", l.Screen);
     }
+
+    [Fact]
+    public void InstallFolderOnAnotherFileSystemGetsTheBuildsCopiedAndTheOldOnesDeleted()
+    {
+        if (!Directory.Exists("/dev/shm"))
+            return; // no second file system here
+        using var l = Open();
+        Install(l);
+        string moved = Path.Combine("/dev/shm", "launcher-test-" + Path.GetRandomFileName());
+        try
+        {
+            SFB.StandaloneFileBrowser.ReadLine = () => moved;
+            l.Type("click ChangeDirectory");
+            SFB.StandaloneFileBrowser.ReadLine = Console.ReadLine;
+            Assert.True(Launcher.Wait(() => File.Exists(Exe(moved)) && !BuildsManager.ensuringMoving));
+            Assert.True(File.GetUnixFileMode(Exe(moved)).HasFlag(UnixFileMode.UserExecute));
+            Assert.False(Directory.Exists(Path.GetDirectoryName(Exe(Path.Combine(l.DataDir, "Games")))));
+            Assert.True(Launcher.Wait(() => Rows()[0].installedText.text == "Installed"));
+        }
+        finally
+        {
+            Directory.Delete(moved, true);
+        }
+    }
 }
