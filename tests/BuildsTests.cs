@@ -206,7 +206,7 @@ public class BuildsTests
     [Fact]
     public void InstallFolderOnAnotherFileSystemGetsTheBuildsCopiedAndTheOldOnesDeleted()
     {
-        if (!Directory.Exists("/dev/shm"))
+        if (OperatingSystem.IsWindows() || !Directory.Exists("/dev/shm"))
             return; // no second file system here
         using var l = Open();
         Install(l);
