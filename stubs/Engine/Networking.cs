@@ -114,10 +114,12 @@ namespace UnityEngine.Networking
             catch (AggregateException) { }
         }
 
+        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
+
         public void Dispose()
         {
             Abort();
-            downloadHandler?.Dispose();
+            if (disposeDownloadHandlerOnDispose) downloadHandler?.Dispose();
         }
     }
 
@@ -173,7 +175,7 @@ namespace UnityEngine.Networking
     }
 
     /// <summary>Streams the body to a file, creating its folder; a failed or aborted download's
-    /// partial file is deleted. text is "" and data null, as the file holds the bytes.</summary>
+    /// partial file is deleted. data and text throw, as the engine's do: the file holds the bytes.</summary>
     public class DownloadHandlerFile : DownloadHandler
     {
         readonly string path;
@@ -215,8 +217,8 @@ namespace UnityEngine.Networking
             file = null;
         }
 
-        protected override byte[] GetData() => null;
-        protected override string GetText() => "";
+        protected override byte[] GetData() => throw new NotSupportedException("Raw data access is not supported");
+        protected override string GetText() => throw new NotSupportedException("String access is not supported");
         public override void Dispose() => Close();
     }
 
