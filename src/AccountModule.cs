@@ -73,6 +73,7 @@ public class AccountModule : NetworkedModule
                 if (texture == null)
                 {
                     Debug.LogError("[Account Module] Could not get your profile picture!");
+                    userIcon.sprite = null;
                 }
                 else
                 {

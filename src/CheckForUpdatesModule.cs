@@ -13,13 +13,17 @@ public class CheckForUpdatesModule : MonoBehaviour
     {
         versions = await Https.GetLauncherVersions(LauncherManager.instance.configData.LauncherVersionsURL);
 
+        // The list could not be fetched: there is nothing to compare with.
+        if (versions == null)
+            return;
+
         int updateIndex = -1;
 
-        // Compares as plain strings, not numeric versions, so "1.10" sorts before "1.9"; the last
-        // newer entry in the list wins.
+        // Compares numeric versions, so "1.10" is newer than "1.9"; the last newer entry in the
+        // list wins.
         for (int i = 0; i < versions.Length; i++)
         {
-            if (Application.version.CompareTo(versions[i].Version) < 0)
+            if (new Version(Application.version).CompareTo(new Version(versions[i].Version)) < 0)
             {
                 updateIndex = i;
             }

@@ -15,11 +15,11 @@ public class EntriesModule<T> : NetworkedModule where T : class
     /// Zeroing lastUpdateTime makes NeedsUpdate pass, so the 400-second cooldown is skipped and
     /// data is fetched now.
     /// </summary>
-    public void ForceRefresh()
+    public async void ForceRefresh()
     {
         Https.promptNoInternet = 0;
         lastUpdateTime = 0;
-        ProcessNetwork();
+        await ProcessNetwork();
     }
 
     public override async Task ProcessNetwork()

@@ -43,13 +43,8 @@ public class ForegroundModule : EntriesModule<Foregrounds.Entry>
 
     internal override async Task<Foregrounds.Entry[]> GetData()
     {
-        // Images are downloaded only when no entries are loaded yet; any later call returns null
-        // and leaves the existing entries in place.
-        if (entries.Length != 0)
-        {
-            return null;
-        }
-        for (int i = 0; i < entries.Length; i++)
+        // The textures of the entries loaded before are destroyed, then the list is fetched again.
+        for (int i = 0; entries != null && i < entries.Length; i++)
         {
             if (entries[i].sprite != null)
             {
@@ -57,11 +52,13 @@ public class ForegroundModule : EntriesModule<Foregrounds.Entry>
             }
         }
         entries = await Https.GetForegrounds(GetURL());
-        for (int j = 0; j < entries.Length; j++)
+        for (int j = 0; entries != null && j < entries.Length; j++)
         {
             // Images are fetched one after another, so total time grows with the number of
             // entries.
             Texture2D imageWebRequest = await Https.GetImageWebRequest(entries[j].spriteURL);
+            if (imageWebRequest == null)
+                continue;
             // The pixels are read and written back so the texture can then be compressed and given
             // mipmaps before the sprite is built.
             Color[] pixels = imageWebRequest.GetPixels(0, 0, imageWebRequest.width, imageWebRequest.height);

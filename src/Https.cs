@@ -32,7 +32,7 @@ public class Https
                 data = data.Trim('\"');
                 // A leading character before '[' left over after trimming quotes is dropped, so
                 // the array can parse.
-                if (data[0] != '[')
+                if (data.Length > 0 && data[0] != '[')
                 {
                     data = data.Substring(1, data.Length - 1);
                 }
@@ -182,8 +182,8 @@ public class Https
     }
 
     /// <summary>
-    /// On download failure the last saved Config.cache is used; a successful download overwrites
-    /// it.
+    /// On download failure, or when the answer does not parse, the last saved Config.cache is used;
+    /// a successful download overwrites it.
     /// </summary>
     public static async Task<Config.Data> GetConfig(string url)
     {
@@ -196,7 +196,12 @@ public class Https
             data = await Https.GetStringWebRequest(url);
             entries = JsonConvert.DeserializeObject<Config.Data>(data);
         }
-        catch(System.Exception) { }
+        catch(System.Exception)
+        {
+            // Text that does not parse is dropped, so the cached config is used and kept.
+            Debug.LogError("[HTTPS] Error retrieving @ " + url);
+            data = "";
+        }
 
         if (string.IsNullOrEmpty(data) == true)
         {
@@ -234,7 +239,7 @@ public class Https
 
         // Each icon is downloaded one after another, so the list returns only when all sprites are
         // built.
-        for(int i=0; i<entries.Length; i++)
+        for(int i=0; entries != null && i<entries.Length; i++)
         {
             var texture = await GetImageWebRequest(entries[i].IconURL);
             if (texture == null)
@@ -333,6 +338,7 @@ public class Https
         if (image == true)
         {
             // This replaces the request built above, so an image request never writes to a file.
+            webRequest.Dispose();
             webRequest = UnityWebRequestTexture.GetTexture(url);
         }
 
@@ -342,6 +348,7 @@ public class Https
             if (fileUrl.Contains(cancelCurrentRequest) == true && cancelCurrentRequest != "")
             {
                 webRequest.Abort();
+                webRequest.Dispose();
                 return null;
             }
 
@@ -357,7 +364,7 @@ public class Https
 
         if (webRequest.isNetworkError == true || webRequest.isHttpError == true || webRequest.downloadHandler == null)
         {
-            if(fileUrl != "" && webRequest.downloadHandler != null)
+            if(fileUrl == "" && webRequest.downloadHandler != null)
             {
                 Debug.LogError("[HTTPS] Network Connection Lost " + webRequest.error + " Data: " + webRequest.downloadHandler.text);
             }
@@ -370,6 +377,7 @@ public class Https
             // failure at t=10 mutes until t=510.
             if (Time.time < promptNoInternet)
             {
+                webRequest.Dispose();
                 return null;
             }
 
@@ -407,7 +415,11 @@ public class Https
             }
         }
 
-        return webRequest.downloadHandler; //We return the downloaded raw data, this has to be converted into a texture or whatever data type needed
+        // The request is released here; the handler stays for the caller, who disposes it.
+        DownloadHandler downloadHandler = webRequest.downloadHandler;
+        webRequest.disposeDownloadHandlerOnDispose = false;
+        webRequest.Dispose();
+        return downloadHandler; //We return the downloaded raw data, this has to be converted into a texture or whatever data type needed
     }
 
     /// <summary>

@@ -51,6 +51,7 @@ public class LauncherManager : MonoBehaviour
             LauncherModule.instance.mainCanvasGroup.DOFade(1, 0.3f);
             LauncherModule.instance.splashCanvasGroup.DOFade(0, 0.3f);
             LauncherModule.instance.Start();
+            loadedConfig = true;
         }
     }
 

@@ -66,7 +66,9 @@ public class LauncherModule : MonoBehaviour
 
         versionText.text = "LAUNCHER\nv" + Application.version;
 
-        // The supporter badge is refreshed on each sign-in, not at startup.
+        // The supporter badge is refreshed on each sign-in, not at startup. Start runs again when
+        // loading ends, so the handler is taken off before it is added.
+        AccountManager.instance.onSignIn -= RefreshPatreonAd;
         AccountManager.instance.onSignIn += RefreshPatreonAd;
     }
 

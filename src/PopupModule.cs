@@ -4,7 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Shared modal dialog. Only the most recent Callback is kept, and it is invoked once per Close.
+/// Shared modal dialog. Only the most recent Callback is kept: Confirm invokes it with true, Close
+/// with false.
 /// </summary>
 public class PopupModule : MonoBehaviour
 {
@@ -63,14 +64,16 @@ public class PopupModule : MonoBehaviour
     }
 
     /// <summary>
-    /// Confirm invokes the callback with true, and Close then invokes it again with false, so
-    /// callbacks receive both values.
+    /// Confirm invokes the callback with true and clears it, so the Close that follows does not
+    /// invoke it again with false.
     /// </summary>
     public void Confirm()
     {
-        if (Callback != null)
+        Action<bool> confirmed = Callback;
+        Callback = null;
+        if (confirmed != null)
         {
-            Callback(true);
+            confirmed(true);
         }
         PopupModule.instance.Close();
     }

@@ -15,7 +15,7 @@ public class SocialMediaModule : EntriesModule<SocialMedia.Entry>
     {
         // A non-empty inspector array is used as is and never fetched; once a fetch succeeds, its
         // result is cached the same way.
-        if (entries.Length != 0)
+        if (entries != null && entries.Length != 0)
         {
             return entries;
         }

@@ -38,10 +38,17 @@ public class StartTests
         Assert.Equal(1, LauncherModule.instance.splashCanvasGroup.alpha);
         EngineLoop.Skip(13);
         EngineLoop.RunFrames(1);
-        Assert.False(LauncherManager.instance.loadedConfig);
+        Assert.True(LauncherManager.instance.loadedConfig);
         Assert.Equal("Timedout", Launcher.TextOf("PopupTitle"));
         Assert.True(LauncherModule.instance.mainCanvasGroup.blocksRaycasts);
         Assert.True(Launcher.Wait(() => LauncherModule.instance.mainCanvasGroup.alpha == 1 && LauncherManager.instance.loadedConfig));
+
+        // A config that does not parse: the cached one is used and kept.
+        string cache = Path.Combine(Application.persistentDataPath, "Cache", "Config.cache"), cached = File.ReadAllText(cache);
+        launcher.Server.Override("/config", "{ not json");
+        launcher.Start();
+        Assert.Equal(launcher.Server.BaseUrl + "/builds", LauncherManager.instance.configData.LoKBuildsURL);
+        Assert.Equal(cached, File.ReadAllText(cache));
     }
 
     [Fact]
@@ -57,6 +64,14 @@ public class StartTests
         File.Delete(Path.Combine(Application.persistentDataPath, "Cache", "Config.cache"));
         launcher.Start();
         Assert.Equal("http://127.0.0.1:5080/news/launcher", LauncherManager.instance.configData.NewsURL);
+
+        // No caches at all: the lists stay unloaded without errors.
+        Directory.Delete(Path.Combine(Application.persistentDataPath, "Cache"), true);
+        launcher.Start();
+        foreach (var line in new[] { "click GameLoK", "click TabButton(Clone)#2", "click Home", "click CheckForUpdates" }) launcher.Type(line);
+        Assert.True(Launcher.Wait(() => Launcher.Logged("Not Found Cached @ http://127.0.0.1:5080/launcher-versions")));
+        EngineLoop.RunFrames(5);
+        Assert.False(Launcher.Logged("Exception"));
     }
 
     [Fact]
@@ -105,6 +120,12 @@ public class StartTests
         Assert.True(Launcher.Wait(() => Count(fetch) == fetches + 1));
         Launcher.Find<NewsFeedModule>("LauncherNews").ForceRefresh();
         Assert.True(Launcher.Wait(() => Count(fetch) == fetches + 2));
+        string featured = "Getting @ " + launcher.Server.BaseUrl + "/foregrounds/launcher";
+        fetches = Count(featured);
+        var image = Launcher.Find<UnityEngine.UI.Image>("FeaturedImage");
+        var shown = image.sprite;
+        Launcher.Find<ForegroundModule>("Featured").ForceRefresh();
+        Assert.True(Launcher.Wait(() => Count(featured) == fetches + 1 && image.sprite != shown));
     }
 
     [Fact]
@@ -200,21 +221,25 @@ public class StartTests
         launcher.Server.Override("/launcher-versions", "[{\"Version\":\"1.0.0\"},{\"Version\":\"1.2.0\"}]");
         launcher.Type("click CheckForUpdates");
         Assert.True(Launcher.Wait(() => Launcher.TextOf("PopupTitle") == "Outdated! Up to date version - 1.2.0"));
+        // Versions compare as numbers, not as text.
+        launcher.Server.Override("/launcher-versions", "[{\"Version\":\"0.10.0\"},{\"Version\":\"1.0.00\"}]");
+        launcher.Type("click CheckForUpdates");
+        Assert.True(Launcher.Wait(() => Launcher.TextOf("PopupTitle") == "You're up to date!"));
     }
 
     [Fact]
-    public void PopupCallsBackTrueThenFalseOnConfirmAndFalseOnClose()
+    public void PopupCallsBackTrueOnConfirmAndFalseOnClose()
     {
         using var launcher = new Launcher();
         var answers = new List<bool>();
         PopupModule.instance.Open(true, "Title", "Text", "Yes", "No", answers.Add);
         Assert.DoesNotContain("PopupCancel", launcher.Screen);
         launcher.Type("click PopupConfirm");
-        Assert.Equal(new[] { true, false }, answers);
+        Assert.Equal(new[] { true }, answers);
         PopupModule.instance.Open(false, "Title", "Text", "Yes", "No", answers.Add);
         Assert.Contains("PopupCancelText \"No\"", launcher.Screen);
         launcher.Type("click PopupCancel");
-        Assert.Equal(new[] { true, false, false }, answers);
+        Assert.Equal(new[] { true, false }, answers);
         Assert.DoesNotContain("PopupTitle", launcher.Screen);
     }
 }
