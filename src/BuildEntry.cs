@@ -177,17 +177,17 @@ public class BuildEntry : EntryModule
     {
         if (buildType != null)
         {
-            if (entry.MinimumRankRequired < 0)
+            if (entry.IsDevBuild)
+            {
+                buildType.text = "Developer Release";
+            }
+            else if (entry.MinimumRankRequired < 0)
             {
                 buildType.text = "Public Alpha Release";
             }
             else if (entry.MinimumRankRequired >= 0)
             {
                 buildType.text = "Patreon Early Alpha Release";
-            }
-            else if (entry.IsDevBuild)
-            {
-                buildType.text = "Developer Release";
             }
             else
             {

@@ -52,7 +52,7 @@ public class BuildsManager : MonoBehaviour
             dir = dir + "/" + gameName + "/";
         }
         gameDir = Directory.GetParent(dir).Parent.FullName;
-        return dir;
+        return gameDir;
     }
 
     public static string GetPreviousGameDirectory(string gameName)
@@ -105,7 +105,7 @@ public class BuildsManager : MonoBehaviour
         eventDictionary.Add("game", gameName);
         eventDictionary.Add("version", version);
 
-        float startTime = Time.time;
+        float startTime = Time.unscaledTime;
 
         eventDictionary.Add("startTime", Time.time);
         AnalyticsEvent.Custom("[START SESSION] " + gameName + "-" + version, eventDictionary);
@@ -142,6 +142,7 @@ public class BuildsManager : MonoBehaviour
             process.WaitForExit();
 
             int exitCode = process.ExitCode;
+            process.Dispose();
         });
 
         Time.timeScale = 1;
@@ -160,7 +161,7 @@ public class BuildsManager : MonoBehaviour
         eventDictionary.Add("game", gameName);
         eventDictionary.Add("version", version);
 
-        eventDictionary.Add("sessionTime", startTime - Time.time);
+        eventDictionary.Add("sessionTime", Time.unscaledTime - startTime);
         AnalyticsEvent.Custom("[END SESSION] " + gameName + "-" + version, eventDictionary);
 
         currentlyPlayingVersion = "";
@@ -196,7 +197,15 @@ public class BuildsManager : MonoBehaviour
             ensuringMovingProgress = 0;
             string source = Path.Combine(previousDir, gameName);
             string destination = Path.Combine(currentDir, gameName);
-            await Task.Run(() => MoveVersions(source, destination));
+            try
+            {
+                await Task.Run(() => MoveVersions(source, destination));
+            }
+            catch (Exception e)
+            {
+                // The new folder can't be written: nothing is moved, and it can be changed again.
+                Debug.LogError(e);
+            }
             ensuringMovingProgress = 100;
         }
 
@@ -433,6 +442,9 @@ public class BuildsManager : MonoBehaviour
         float currentTime = Time.time;
         while (progress[0] != size)
         {
+            // The unpacking failed: its catch has shown the popup and removed the download.
+            if (!activeDownloads.ContainsKey(key))
+                return;
             if(activeDownloads[key] == -((float)progress[0] / (float)size))
             {
                 if (Time.time > currentTime + 600)

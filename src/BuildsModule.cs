@@ -436,8 +436,9 @@ public class BuildsModule : EntriesModule<BuildVersions.BuildVersion>
             tempActiveBuild = PlayerPrefs.GetString("LoK_LastActiveBuild");
         }
 
-        // await new data
-        versions = await Https.GetBuildVersions(GetURL());
+        // await new data; a failed fetch with no cache keeps the list loaded before (empty at first)
+        BuildVersions.BuildVersion[] fetched = await Https.GetBuildVersions(GetURL());
+        versions = fetched ?? versions;
 
         // set activeBuild to the last played build, regardless if data was updated. if there is none, use the last version.
         activeBuild = tempActiveBuild;
@@ -451,7 +452,7 @@ public class BuildsModule : EntriesModule<BuildVersions.BuildVersion>
             }
         }
 
-        return versions;
+        return fetched;
     }
 
     internal override void SpawnEntries(BuildVersions.BuildVersion[] buildEntries)

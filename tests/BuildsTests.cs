@@ -89,6 +89,9 @@ public class BuildsTests
         Assert.True(File.Exists(Exe(games)));
         Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(Exe(games)), "*.zip"));
         Assert.True(Launcher.Wait(() => Interact.interactable && Launcher.Find<Image>("InteractButton").sprite.name == "PlaySprite"));
+        // The first look-up of the install folder gives the same folder as the later ones.
+        BuildsManager.gameDir = null;
+        Assert.True(BuildsManager.HasGameversion("LoK", "1.0.0"));
     }
 
     [Fact]
@@ -201,6 +204,14 @@ public class BuildsTests
         Assert.True(Launcher.Logged("[Browser] Open " + l.Server.BaseUrl + "/posts/1.0.0"));
         l.Type("click BuildToggle#4");
         Assert.DoesNotContain("ViewPost", l.Screen);
+
+        // A folder that can't be made: nothing moves, and the folder can be changed again.
+        File.WriteAllText(Path.Combine(l.DataDir, "file"), "");
+        SFB.StandaloneFileBrowser.ReadLine = () => Path.Combine(l.DataDir, "file", "games");
+        l.Type("click ChangeDirectory");
+        SFB.StandaloneFileBrowser.ReadLine = Console.ReadLine;
+        Assert.True(Launcher.Wait(() => Launcher.Find<Button>("ChangeDirectory").interactable));
+        Assert.True(File.Exists(Exe(moved)));
     }
 
     [Fact]
