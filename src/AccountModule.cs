@@ -80,7 +80,7 @@ public class AccountModule : NetworkedModule
                     texture.SetPixels(texture.GetPixels(0, 0, texture.width, texture.height));
                     texture.Apply(true);
                     AccountManager.instance.profileSprite = Sprite.Create(texture,
-                    new Rect(0f, 0f, (float)texture.width, (float)texture.height), new Vector2(0.5f, 0.5f));
+                    new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
                     userIcon.sprite = AccountManager.instance.profileSprite;
                 }
             }

@@ -59,9 +59,9 @@ public class BuildEntry : EntryModule
     {
         rectTransform = GetComponent<RectTransform>();
         // Rows alternate backgrounds based on their position among siblings.
-        headerBG.sprite = ((base.transform.GetSiblingIndex() % 2 != 0) ? evenSprite : oddSprite);
-        selectedDropDown.SetActive(value: false);
-        selectIndicator_Header.SetActive(value: false);
+        headerBG.sprite = transform.GetSiblingIndex() % 2 != 0 ? evenSprite : oddSprite;
+        selectedDropDown.SetActive(false);
+        selectIndicator_Header.SetActive(false);
     }
 
     private void Start()
@@ -85,7 +85,7 @@ public class BuildEntry : EntryModule
             // "Developer", and they are re-checked on each poll.
             if (entry.IsDevBuild && (AccountManager.instance.authCredentials == null || AccountManager.instance.authCredentials.Title != "Developer"))
             {
-                base.gameObject.SetActive(value: false);
+                gameObject.SetActive(false);
             }
             // The key must match the format BuildsManager uses for activeDownloads and
             // activeDeletes, which is buildType_version.
@@ -131,7 +131,7 @@ public class BuildEntry : EntryModule
             buildsModule.activeBuild = entry.Version;
             foreach (Transform item in buildsModule.entryHolder)
             {
-                if (item != base.transform)
+                if (item != transform)
                 {
                     item.GetComponent<BuildEntry>().Close();
                 }
@@ -167,8 +167,8 @@ public class BuildEntry : EntryModule
             rankText.text = "Public";
         }
         UpdateBuildTypeText();
-        statusDownloadingObject.SetActive(value: false);
-        statusInstalledObject.SetActive(value: false);
+        statusDownloadingObject.SetActive(false);
+        statusInstalledObject.SetActive(false);
         toggleBtn.isOn = entry.Version == buildsModule.activeBuild;
         ToggleValueChanged();
     }
@@ -198,8 +198,8 @@ public class BuildEntry : EntryModule
 
     private void UpdateInstallStatus(string key)
     {
-        statusInstalledObject.SetActive(value: false);
-        statusDownloadingObject.SetActive(value: false);
+        statusInstalledObject.SetActive(false);
+        statusDownloadingObject.SetActive(false);
         if (BuildsManager.activeDownloads.ContainsKey(key))
         {
             // A negative download value means the download has finished and installation is
@@ -213,7 +213,7 @@ public class BuildEntry : EntryModule
             {
                 InstallOrDownloadObjActive(isInstallObjActive: false);
                 progressText.text = (100f * BuildsManager.activeDownloads[key]).ToString("0") + "%";
-                foregroundImage.fillAmount = BuildsManager.activeDownloads[key] / 1f;
+                foregroundImage.fillAmount = BuildsManager.activeDownloads[key];
             }
         }
         else if (BuildsManager.activeDeletes.ContainsKey(key))
@@ -246,15 +246,15 @@ public class BuildEntry : EntryModule
             if (toggleBtn.isOn)
             {
                 opened = true;
-                selectedDropDown.SetActive(value: true);
-                selectIndicator_Header.SetActive(value: true);
+                selectedDropDown.SetActive(true);
+                selectIndicator_Header.SetActive(true);
                 buildsModule.activeBuild = entry.Version;
             }
             else
             {
                 opened = false;
-                selectedDropDown.SetActive(value: false);
-                selectIndicator_Header.SetActive(value: false);
+                selectedDropDown.SetActive(false);
+                selectIndicator_Header.SetActive(false);
             }
         }
     }

@@ -140,8 +140,6 @@ public class BuildsManager : MonoBehaviour
             process.Start();
 
             process.WaitForExit();
-
-            int exitCode = process.ExitCode;
             process.Dispose();
         });
 
@@ -315,8 +313,7 @@ public class BuildsManager : MonoBehaviour
 
         string key = game + "_" + version;
         activeDownloads.Add(key, 0);
-        string os = "";
-        os = "windows";
+        string os = "windows";
         if (os == "")
         {
             os = "unkn";
@@ -445,7 +442,7 @@ public class BuildsManager : MonoBehaviour
             // The unpacking failed: its catch has shown the popup and removed the download.
             if (!activeDownloads.ContainsKey(key))
                 return;
-            if(activeDownloads[key] == -((float)progress[0] / (float)size))
+            if(activeDownloads[key] == -((float)progress[0] / size))
             {
                 if (Time.time > currentTime + 600)
                 {
@@ -460,7 +457,7 @@ public class BuildsManager : MonoBehaviour
             {
                 currentTime = Time.time;
             }
-            activeDownloads[key] = -((float)progress[0] / (float)size);
+            activeDownloads[key] = -((float)progress[0] / size);
             await Task.Delay(10);
         }
 

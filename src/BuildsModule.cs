@@ -169,7 +169,7 @@ public class BuildsModule : EntriesModule<BuildVersions.BuildVersion>
                             else
                             {
                                 interactButtonText.text = (activeProgress * 100).ToString("0") + "%";
-                                interactButtonProgress.fillAmount = activeProgress / 1f;
+                                interactButtonProgress.fillAmount = activeProgress;
                             }   
                         }
                         else if (BuildsManager.activeDeletes.ContainsKey(activeBuildKey))

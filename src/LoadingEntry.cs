@@ -8,6 +8,6 @@ public class LoadingEntry : EntryModule
 	{
 		// The negative start time staggers the loading animation by 0.5 s per sibling, so the
 		// third entry starts 1 s behind.
-		animation["Loading"].time = (float)base.transform.GetSiblingIndex() * -0.5f;
+		animation["Loading"].time = transform.GetSiblingIndex() * -0.5f;
 	}
 }

@@ -29,8 +29,8 @@ public class NewsEntry : EntryModule
 		opened = !opened;
 		// When expanded, the row grows to the text height plus 120; when collapsed it returns to
 		// 80.
-		rectTransform.DOSizeDelta(new Vector2(rectTransform.sizeDelta.x, opened ? (entryText.rectTransform.sizeDelta.y + 120f) : 80f), 0.4f);
-		dropdownImage.transform.DORotate(new Vector3(0f, 0f, (opened ? 90 : (-90))), 0.1f);
+		rectTransform.DOSizeDelta(new Vector2(rectTransform.sizeDelta.x, opened ? entryText.rectTransform.sizeDelta.y + 120f : 80f), 0.4f);
+		dropdownImage.transform.DORotate(new Vector3(0f, 0f, opened ? 90 : -90), 0.1f);
 	}
 
 	public void Hyperlink()
@@ -40,7 +40,7 @@ public class NewsEntry : EntryModule
 
 	private void Start()
 	{
-		GetComponent<Image>().sprite = ((base.transform.GetSiblingIndex() % 2 != 0) ? evenSprite : oddSprite);
+		GetComponent<Image>().sprite = transform.GetSiblingIndex() % 2 != 0 ? evenSprite : oddSprite;
 	}
 
 	public void Show(News.Entry entry)
@@ -49,11 +49,11 @@ public class NewsEntry : EntryModule
 		// The link button is shown only when the entry has a URL.
 		if (string.IsNullOrEmpty(url))
 		{
-			hyperLink.gameObject.SetActive(value: false);
+			hyperLink.gameObject.SetActive(false);
 		}
 		else
 		{
-			hyperLink.gameObject.SetActive(value: true);
+			hyperLink.gameObject.SetActive(true);
 		}
 		titleText.text = entry.Title;
 		entryText.text = entry.Description;

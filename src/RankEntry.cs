@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-public class RankEntry : EntryModule, IPointerEnterHandler, IEventSystemHandler
+public class RankEntry : EntryModule, IPointerEnterHandler
 {
     public Image icon;
 

@@ -69,7 +69,7 @@ public class WindowModule : MonoBehaviour
 
             if (Event.current.type == EventType.MouseDown && Event.current.button == 0)
                 Window.ResizeDownRightStart();
-                    }
+        }
         else
         {
             Cursor.SetCursor(DefaultCursor, Vector2.zero, CursorMode.Auto);
@@ -86,7 +86,7 @@ public class WindowModule : MonoBehaviour
         if (CursorID == 4)
         {
             return;
-    }
+        }
 
         if (CursorID == 5)
         {
