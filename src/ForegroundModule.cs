@@ -28,17 +28,17 @@ public class ForegroundModule : EntriesModule<Foregrounds.Entry>
 
     private string GetURL()
     {
-        string text = "";
+        string url = "";
         switch (foregroundsType)
         {
             case ForegroundType.Launcher:
-                text = LauncherManager.instance.configData.LauncherForegroundsURL;
+                url = LauncherManager.instance.configData.LauncherForegroundsURL;
                 break;
             case ForegroundType.LoK:
-                text = LauncherManager.instance.configData.LoKForegroundURL;
+                url = LauncherManager.instance.configData.LoKForegroundURL;
                 break;
         }
-        return text;
+        return url;
     }
 
     internal override async Task<Foregrounds.Entry[]> GetData()
@@ -48,7 +48,7 @@ public class ForegroundModule : EntriesModule<Foregrounds.Entry>
         {
             if (entries[i].sprite != null)
             {
-                Object.Destroy(entries[i].sprite.texture);
+                Destroy(entries[i].sprite.texture);
             }
         }
         entries = await Https.GetForegrounds(GetURL());
@@ -56,17 +56,17 @@ public class ForegroundModule : EntriesModule<Foregrounds.Entry>
         {
             // Images are fetched one after another, so total time grows with the number of
             // entries.
-            Texture2D imageWebRequest = await Https.GetImageWebRequest(entries[j].spriteURL);
-            if (imageWebRequest == null)
+            Texture2D texture = await Https.GetImageWebRequest(entries[j].spriteURL);
+            if (texture == null)
                 continue;
             // The pixels are read and written back so the texture can then be compressed and given
             // mipmaps before the sprite is built.
-            Color[] pixels = imageWebRequest.GetPixels(0, 0, imageWebRequest.width, imageWebRequest.height);
-            imageWebRequest.SetPixels(pixels);
-            imageWebRequest.filterMode = FilterMode.Bilinear;
-            imageWebRequest.Compress(highQuality: true);
-            imageWebRequest.Apply(updateMipmaps: true);
-            entries[j].sprite = Sprite.Create(imageWebRequest, new Rect(Vector2.zero, new Vector2(imageWebRequest.width, imageWebRequest.height)), Vector2.one * 0.5f);
+            Color[] pixels = texture.GetPixels(0, 0, texture.width, texture.height);
+            texture.SetPixels(pixels);
+            texture.filterMode = FilterMode.Bilinear;
+            texture.Compress(highQuality: true);
+            texture.Apply(updateMipmaps: true);
+            entries[j].sprite = Sprite.Create(texture, new Rect(Vector2.zero, new Vector2(texture.width, texture.height)), Vector2.one * 0.5f);
         }
         foregroundIndex = 0;
         Refresh();
@@ -76,9 +76,9 @@ public class ForegroundModule : EntriesModule<Foregrounds.Entry>
         return entries;
     }
 
-    internal override void SpawnEntries(Foregrounds.Entry[] newsEntries)
+    internal override void SpawnEntries(Foregrounds.Entry[] foregroundEntries)
     {
-        entries = newsEntries;
+        entries = foregroundEntries;
     }
 
     private void Start()
@@ -90,7 +90,7 @@ public class ForegroundModule : EntriesModule<Foregrounds.Entry>
     {
         // Nothing is shown until at least the first sprite is loaded. The index wraps, so with 3
         // entries it cycles 0, 1, 2, 0.
-        if (entries != null && entries.Length != 0 && !(entries[0].sprite == null))
+        if (entries != null && entries.Length != 0 && entries[0].sprite != null)
         {
             foregroundImage.sprite = entries[foregroundIndex].sprite;
             headerText.text = entries[foregroundIndex].header;

@@ -118,12 +118,12 @@ public class Https
             return null;
         }
 
-        AuthCredentialsModel entries = null;
+        AuthCredentialsModel credentials = null;
         try
         {
-            entries = JsonConvert.DeserializeObject<AuthCredentialsModel>(data);
+            credentials = JsonConvert.DeserializeObject<AuthCredentialsModel>(data);
         } catch (System.Exception) { }
-        if (entries == null)
+        if (credentials == null)
         {
             Debug.LogError("[Account Manager] Could not deserialize the credentials");
             return null;
@@ -131,7 +131,7 @@ public class Https
 
         Debug.Log("[Account Manager] Successfully logged in");
 
-        return entries;
+        return credentials;
     }
 
     /// <summary>
@@ -164,8 +164,8 @@ public class Https
             return null;
         }
 
-        AuthCredentialsModel entries = JsonConvert.DeserializeObject<AuthCredentialsModel>(data);
-        if (entries == null)
+        AuthCredentialsModel credentials = JsonConvert.DeserializeObject<AuthCredentialsModel>(data);
+        if (credentials == null)
         {
             Debug.Log("[Account Manager] Could not deserialize the credentials");
             return null;
@@ -173,7 +173,7 @@ public class Https
 
         Debug.Log("[Account Manager] Successfully refresh the token");
   
-        return entries;
+        return credentials;
     }
 
     public static async Task<LauncherVersions.LauncherVersion[]> GetLauncherVersions(string url)
@@ -206,7 +206,7 @@ public class Https
         if (string.IsNullOrEmpty(data) == true)
         {
             data = FileHelper.LoadDataFile("Config.cache", true);
-            entries = Newtonsoft.Json.JsonConvert.DeserializeObject<Config.Data>(data);
+            entries = JsonConvert.DeserializeObject<Config.Data>(data);
         }
         else
         {
@@ -291,9 +291,9 @@ public class Https
         var data = await GetWebRequest(url, true);
         if(data != null)
         {
-            Texture2D handler = ((DownloadHandlerTexture)data).texture;
+            Texture2D texture = ((DownloadHandlerTexture)data).texture;
             data.Dispose();
-            return handler;
+            return texture;
         }
         return null;
     }
@@ -306,9 +306,9 @@ public class Https
         var data = await GetWebRequest(url, false, "", null, showErrorPopup);
         if (data != null)
         {
-            string handler = data.text;
+            string text = data.text;
             data.Dispose();
-            return handler;
+            return text;
         }
         return "";
     }

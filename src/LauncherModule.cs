@@ -160,16 +160,16 @@ public class LauncherModule : MonoBehaviour
 
         // The indices are checked after the wait because gameEntryIndex may have changed while
         // this call was waiting.
-        if (gameEntryIndex < 0 || screenIndex < 0 || gameEntryIndex >= this.gameEntries.Length || screenIndex >= this.gameEntries[gameEntryIndex].gameScreens.Length)
+        if (gameEntryIndex < 0 || screenIndex < 0 || gameEntryIndex >= gameEntries.Length || screenIndex >= gameEntries[gameEntryIndex].gameScreens.Length)
         {
             return;
         }
 
         // Hyperlink tabs open a URL and leave the current screen and tab state untouched.
-        if (this.gameEntries[gameEntryIndex].gameScreens[screenIndex].hyperLink)
+        if (gameEntries[gameEntryIndex].gameScreens[screenIndex].hyperLink)
         {
             string URL = "";
-            GameScreens.LinkType type = this.gameEntries[gameEntryIndex].gameScreens[screenIndex].linkType;
+            GameScreens.LinkType type = gameEntries[gameEntryIndex].gameScreens[screenIndex].linkType;
             // Only LoKWiki maps to a URL; any other link type would open an empty URL.
             if (type == GameScreens.LinkType.LoKWiki)
             {
@@ -179,7 +179,7 @@ public class LauncherModule : MonoBehaviour
             return;
         }
         
-        Array.ForEach(this.gameEntries[gameEntryIndex].gameScreens, x =>
+        Array.ForEach(gameEntries[gameEntryIndex].gameScreens, x =>
         {
             x.canvasGroup.DOFade(0, 0.4f);
             x.canvasGroup.interactable = false;
@@ -193,19 +193,17 @@ public class LauncherModule : MonoBehaviour
 
         if (gameEntryIndex < 0) return;
 
-        this.gameEntries[gameEntryIndex].selectedScreen = screenIndex;
-        this.gameEntries[gameEntryIndex].gameScreens[screenIndex].canvasGroup.DOFade(1, 0.4f);
-        this.gameEntries[gameEntryIndex].gameScreens[screenIndex].canvasGroup.interactable = true;
-        this.gameEntries[gameEntryIndex].gameScreens[screenIndex].canvasGroup.blocksRaycasts = true;
+        gameEntries[gameEntryIndex].selectedScreen = screenIndex;
+        gameEntries[gameEntryIndex].gameScreens[screenIndex].canvasGroup.DOFade(1, 0.4f);
+        gameEntries[gameEntryIndex].gameScreens[screenIndex].canvasGroup.interactable = true;
+        gameEntries[gameEntryIndex].gameScreens[screenIndex].canvasGroup.blocksRaycasts = true;
 
-        this.gameEntries[gameEntryIndex].gameScreens[screenIndex].button.interactable = false;
-        SetTopBarImagesSelected(this.gameEntries[gameEntryIndex].gameScreens[screenIndex].button.gameObject, true);
+        gameEntries[gameEntryIndex].gameScreens[screenIndex].button.interactable = false;
+        SetTopBarImagesSelected(gameEntries[gameEntryIndex].gameScreens[screenIndex].button.gameObject, true);
 
-        // The parameter is copied into a local before it is captured by the lambda.
-        bool forceRefreshTemp = forceRefresh;
-        Array.ForEach(this.gameEntries[gameEntryIndex].gameScreens[screenIndex].networkedModules, x =>
+        Array.ForEach(gameEntries[gameEntryIndex].gameScreens[screenIndex].networkedModules, x =>
         {
-            if (forceRefreshTemp)
+            if (forceRefresh)
             {
                 // Clearing lastUpdateTime makes the module treat its data as stale, so it
                 // refetches.
@@ -250,17 +248,17 @@ public class LauncherModule : MonoBehaviour
             GameObject button = Instantiate(headerButtonTemplate, headerButtonHolder);
             button.SetActive(true);
 
-            Button scoreboardButton = button.GetComponent<Button>();
+            Button tabButton = button.GetComponent<Button>();
             // The loop index is copied into a local so each listener captures its own screen
             // index.
             int temp = i;
-            scoreboardButton.onClick.AddListener(delegate {
+            tabButton.onClick.AddListener(delegate {
                 SelectGameScreen(temp);
             });
             button.transform.GetChild(1).gameObject.SetActive(false);
             button.transform.GetChild(1).GetComponent<Image>().sprite = gameEntries[gameEntryIndex].gameScreens[i].unselectedSprite;
             button.transform.GetChild(0).GetComponent<Image>().sprite = gameEntries[gameEntryIndex].gameScreens[i].selectedSprite;
-            gameEntries[gameEntryIndex].gameScreens[i].button = scoreboardButton;
+            gameEntries[gameEntryIndex].gameScreens[i].button = tabButton;
 
             if (gameEntries[gameEntryIndex].gameScreens[i].hyperLink)
             {
@@ -276,10 +274,10 @@ public class LauncherModule : MonoBehaviour
 
     public void RefreshPatreonAd()
     {
-        // A loggedInUsing value of 0 is treated as not logged in. The "Developer" title has no
+        // A loggedInUsing of None is treated as not logged in. The "Developer" title has no
         // entry in ranksData, so it shows text with no icon; any other TitleIndex must be a valid
         // index into ranksData.
-        if ((int)AccountManager.instance.loggedInUsing != 0 && AccountManager.instance.IsSubscribed)
+        if (AccountManager.instance.loggedInUsing != AccountManager.LoginType.None && AccountManager.instance.IsSubscribed)
         {
             if (AccountManager.instance.authCredentials.Title == "Developer")
             {

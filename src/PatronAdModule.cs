@@ -39,7 +39,7 @@ public class PatronAdModule : EntriesModule<Ranks.Entry>
     {
         animator.SetBool("Show", true);
 
-        if ((int)AccountManager.instance.loggedInUsing != 0 && AccountManager.instance.IsSubscribed)
+        if (AccountManager.instance.loggedInUsing != AccountManager.LoginType.None && AccountManager.instance.IsSubscribed)
         {
             Display(AccountManager.instance.authCredentials.TitleIndex);
         }
@@ -149,7 +149,7 @@ public class PatronAdModule : EntriesModule<Ranks.Entry>
                 confirmButtonText.text = "";
             }
             //if logged in
-            else if ((int)AccountManager.instance.loggedInUsing != 0)
+            else if (AccountManager.instance.loggedInUsing != AccountManager.LoginType.None)
             {
                 if (rankEntries[activeRankIndex].rank.RankIndex > AccountManager.instance.authCredentials.TitleIndex)
                 {
@@ -166,7 +166,7 @@ public class PatronAdModule : EntriesModule<Ranks.Entry>
             }
             else
             {
-                // Subscribed but with loggedInUsing at 0 (no login type) closes the panel instead
+                // Subscribed but with loggedInUsing at None (no login type) closes the panel instead
                 // of labelling the button.
                 Close();
             }
@@ -187,34 +187,34 @@ public class PatronAdModule : EntriesModule<Ranks.Entry>
         return LauncherManager.instance.ranksData;
     }
 
-    internal override void SpawnEntries(Ranks.Entry[] ranksEntry)
+    internal override void SpawnEntries(Ranks.Entry[] ranks)
     {
         rankEntries.Clear();
 
-        for (int i = 0; i < ranksEntry.Length; i++)
+        for (int i = 0; i < ranks.Length; i++)
         {
             // skip entries with an empty patreon link or a cost of 1
-            if (ranksEntry[i].URLPatreon == "" || ranksEntry[i].Cost == 1f)
+            if (ranks[i].URLPatreon == "" || ranks[i].Cost == 1f)
                 continue;
 
             // spawn a new icon
-            GameObject i3 = Instantiate(entryTemplate.gameObject, entryHolder);
+            GameObject rankObject = Instantiate(entryTemplate.gameObject, entryHolder);
 
             // find necessary components
-            CanvasGroup c = i3.GetComponent<CanvasGroup>();
+            CanvasGroup c = rankObject.GetComponent<CanvasGroup>();
             c.alpha = 0f;
             c.DOFade(1, 0.15f);
 
-            RectTransform r = i3.GetComponent<RectTransform>();
+            RectTransform r = rankObject.GetComponent<RectTransform>();
             r.sizeDelta = new Vector2(0, 25f);
             r.ForceUpdateRectTransforms();
 
             // customize rank entry
-            RankEntry a = i3.GetComponent<RankEntry>();
-            a.rank = ranksEntry[i];
-            a.adModule = this;
+            RankEntry rankEntry = rankObject.GetComponent<RankEntry>();
+            rankEntry.rank = ranks[i];
+            rankEntry.adModule = this;
 
-            rankEntries.Add(a);
+            rankEntries.Add(rankEntry);
         }
     }
 }

@@ -62,12 +62,12 @@ public class RedeemCredentialsModule : NetworkedModule
         AccountManager.instance.loggedInUsing = AccountManager.LoginType.Manual;
         AccountManager.instance.loggingInUsing = AccountManager.LoginType.None;
 
-        AuthCredentialsModel c = new AuthCredentialsModel();
-        c.AccessToken = authCodeInput;
+        AuthCredentialsModel credentials = new AuthCredentialsModel();
+        credentials.AccessToken = authCodeInput;
 
         // Both buttons stay disabled until authentication returns, which blocks a second
         // submission.
-        await AccountManager.instance.LoadAuthentication(c, AccountManager.LoginType.Manual);
+        await AccountManager.instance.LoadAuthentication(credentials, AccountManager.LoginType.Manual);
 
         if (AccountManager.instance.authCredentials != null)
         {
