@@ -351,15 +351,11 @@ public class BuildsModule : EntriesModule<BuildVersions.BuildVersion>
                 negativeButton.gameObject.SetActive(true);
                 negativeButton.onClick.RemoveAllListeners();
 
-                // Copied so the click handler cancels the build that was selected when the
-                // listener was added, not whatever is selected later.
-                string tempKey = activeBuildKey;
-
                 negativeButton.onClick.AddListener(delegate
                 {
                     // A negative value marks the download for cancel; the display takes the
                     // magnitude, so -10 would read "1000%".
-                    BuildsManager.activeDownloads[tempKey] = -10;
+                    BuildsManager.activeDownloads[activeBuildKey] = -10;
                 });
 
                 negativeButtonText.text = "Cancel";
