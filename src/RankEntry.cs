@@ -27,7 +27,7 @@ public class RankEntry : EntryModule, IPointerEnterHandler
 
     private void Update()
     {
-        // The animator is fed the hovering flag every frame; nothing shown here sets that flag.
+        // The animator is fed the hovering flag every frame; PatronAdModule.Display sets it.
         animator.SetBool("hovering", hovering);
     }
 }
